@@ -269,7 +269,7 @@ public class PoliceTeamAI : MonoBehaviour {
     /// path is dropped.
     /// </summary>
     private void Arrested() {
-        _target.GetComponent<CarControl>().enabled = false;
+        _target.GetComponent<SteeringController>().enabled = false;
         _target.rigidbody.isKinematic = true;
         foreach (PoliceAI policeAI in policies) {
             policeAI.ClearTarget();

@@ -129,6 +129,7 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 				_navMeshAgent.speed = _maxSpeed * disablingBehavioursSpeedRate;
             }
 		}
+		WallAndObstaclesAvoidanceCollisionBehaviour ();
 	}
 
 	void OnChangeCurrentTrackingPoint(TrackingPoint trackingPoint)

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public delegate void OnScaped();
+
+public delegate void OnGoingToPoliceDirection(Vector3 direction);
+
+public delegate void OnThiefPersuitCollision(Collision collision);

@@ -18,9 +18,12 @@ public abstract class Scene {
     public Manager manager;
 
     protected Scene(Manager.GameMode mode) {
-        _roots.ForEach(Object.Destroy);
-        _roots.Clear();
-        Engine.RunFrame();
+        // The previous scene goes, newest object first; what its OnDisable creates goes next.
+        do {
+            Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).Union(_roots).Reverse().ToList().ForEach(Object.Destroy);
+            _roots.Clear();
+            Engine.RunFrame();
+        } while (Object.FindObjectsOfType<Transform>().Any());
         manager = Root("Manager").AddComponent<Manager>();
         manager.gameMode = mode;
     }

@@ -214,7 +214,7 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 			// Reversing ends on a wall behind, once the heading is far enough from the obstacle,
 			// or once far enough away. The agent then resumes toward a waypoint along the new
 			// heading.
-			if (Physics.Raycast (avoidanceRayBackward, out _avoidanceRaycasthit, _avoidanceRayLength, avoidanceMask) ||
+			if (Physics.Raycast (avoidanceRayBackward, _avoidanceRayLength, avoidanceMask) ||
 				Vector3.Angle (transform.forward, directionVector) > reverseAngleThreshold ||
 				(_avoidanceRaycasthit.point - transform.position).sqrMagnitude > reverseDistanceThreshold * reverseDistanceThreshold) {
 				_navMeshAgent.updatePosition = true;

@@ -165,6 +165,10 @@ public class JobTests {
         Assert.True(scene.policeStar.gameObject.activeSelf);
         Assert.True(scene.trackingPointMaster.gameObject.activeSelf);
         Assert.True(scene.thief.GetComponent<NavMeshAgent>().hasPath);
+        Transform arrow = scene.thief.GetComponent<ThiefDirectionArrowBehaviour>().arrow;
+        Vector3 toThief = scene.thief.transform.position - scene.player.transform.position;
+        Assert.True(arrow.gameObject.activeSelf);
+        Assert.True(Vector3.Angle(arrow.forward, new Vector3(toThief.x, 0f, toThief.z)) < 1f);
         float afterFirstHit = bar.value;
 
         Assert.InRange(afterFirstHit, 1f, bar.maxValue - 1f);
@@ -186,6 +190,7 @@ public class JobTests {
         Assert.True(escaping.lbMessage.gameObject.activeSelf);
         Assert.False(scene.policeStar.gameObject.activeSelf);
         Assert.False(scene.trackingPointMaster.gameObject.activeSelf);
+        Assert.False(scene.thief.GetComponent<ThiefDirectionArrowBehaviour>().arrow.gameObject.activeSelf);
         Assert.True(scene.manager.ads.counting);
         Assert.False(Shown(scene.gui.lbThiefArrested));
 
@@ -197,7 +202,7 @@ public class JobTests {
     [Fact]
     public void Garage_BrowsesBuysKeepsAndReverts() {
         GarageScene scene = new GarageScene(Manager.GameMode.EscapeMode);
-        scene.manager.billingManager.Credit(1000m);
+        scene.manager.billingManager.Credit(500m);
         scene.Command("open");
         scene.Command("next");
         Assert.Equal(2, scene.manager.indexCurrentCar);
@@ -205,8 +210,8 @@ public class JobTests {
         Assert.Equal("500", scene.garage.lbPrice.text);
 
         Assert.Null(scene.Command("buy"));
-        Assert.Equal(500m, scene.manager.billingManager.GetCurrencyBalance());
-        Assert.Equal("500", scene.garage.lbCredits.text);
+        Assert.Equal(0m, scene.manager.billingManager.GetCurrencyBalance());
+        Assert.Equal("0", scene.garage.lbCredits.text);
         Assert.True(scene.menu.currentCar.GetComponent<InfoCar>().isBought);
         Assert.Null(scene.Command("select"));
         Assert.Equal(2, scene.manager.indexCurrentCar);

@@ -61,17 +61,18 @@ public class RuleTests {
         Assert.Equal(new[] { 5, 1, 0 }, new[] { manager.indexCurrentCar, manager.indexCurrentPoliceCar, manager.indexCurrentCommonCar });
 
         manager.gameMode = Manager.GameMode.EscapeMode;
+        manager.indexCurrentCommonCar = 4;
         scene.Command("open");
-        Assert.Equal(0, manager.indexCurrentCar);
-        scene.Command("next");
+        Assert.Equal(4, manager.indexCurrentCar);
+        scene.Command("prev");
         scene.Command("cancel");
-        Assert.Equal(new[] { 0, 1, 0 }, new[] { manager.indexCurrentCar, manager.indexCurrentPoliceCar, manager.indexCurrentCommonCar });
+        Assert.Equal(new[] { 4, 1, 4 }, new[] { manager.indexCurrentCar, manager.indexCurrentPoliceCar, manager.indexCurrentCommonCar });
 
         manager.gameMode = Manager.GameMode.FreeMode;
         scene.Command("open");
         scene.Command("next");
         scene.Command("select");
-        Assert.Equal(new[] { 1, 1, 0 }, new[] { manager.indexCurrentCar, manager.indexCurrentPoliceCar, manager.indexCurrentCommonCar });
+        Assert.Equal(new[] { 5, 5, 4 }, new[] { manager.indexCurrentCar, manager.indexCurrentPoliceCar, manager.indexCurrentCommonCar });
         Assert.True(scene.menu.currentCar.GetComponent<InfoCar>().police);
     }
 
@@ -84,9 +85,14 @@ public class RuleTests {
         TrackingPoint[] points = master.GetComponentsInChildren<TrackingPoint>();
         Transform thief = scene.thief.transform;
 
+        // From 10 short of point 2 this direction is 28 degrees off point 2 and 80 off point 1.
         thief.position = new Vector3(140f, 0f, 230f);
-        master.SetBestAngleTrakingPoint(Vector3.right);
-        Assert.Same(points[2], master.current);
+        for (int i = 0; i < 8; i++) {
+            master.gameObject.SetActive(false);
+            master.gameObject.SetActive(true);
+            master.SetBestAngleTrakingPoint(new Vector3(0.883f, 0f, -0.469f));
+            Assert.Same(points[2], master.current);
+        }
 
         master.SetBestAngleTrakingPoint(-Vector3.right);
         Assert.Contains(master.current, new[] { points[0], points[4], points[5], points[6], points[7] });
@@ -157,6 +163,26 @@ public class RuleTests {
         Assert.False(agents[2].HasPath());
         Assert.Equal(SteeringState.Forwarding, agents[2].state);
         Assert.True(agents[2].transform.position.z < 140f - 60f - 30f);
+    }
+
+    [Fact]
+    public void ThiefPersuit_BacksAwayFromAWallAheadThenDrivesOn() {
+        // The wall stands from z = 220 to 240 across x = -10 to 10.
+        ChaseScene scene = new ChaseScene();
+        JobTests.RamThief(scene);
+        NavMeshAgent agent = scene.thief.GetComponent<NavMeshAgent>();
+        Transform thief = scene.thief.transform;
+        thief.position = new Vector3(0f, 0f, 216f);
+        thief.forward = Vector3.forward;
+
+        scene.Drive(0.3f);
+        Assert.False(agent.updatePosition);
+        Assert.InRange(thief.position.z, 214f, 215.5f);
+        Assert.True(thief.forward.x != 0f);
+
+        scene.Drive(1.5f);
+        Assert.True(agent.updatePosition);
+        Assert.True(agent.hasPath);
     }
 
     [Fact]

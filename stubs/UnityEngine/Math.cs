@@ -100,7 +100,6 @@ namespace UnityEngine {
 
         public override bool Equals(object other) { return other is Vector3 && this == (Vector3) other; }
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
-        public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
     public struct Quaternion {

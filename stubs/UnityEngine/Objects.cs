@@ -381,18 +381,13 @@ namespace UnityEngine {
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
 
+        /// <summary>Turns about an axis of its own.</summary>
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) {
-            Quaternion turn = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self) {
-                localRotation = localRotation * turn;
-            } else {
-                rotation = turn * rotation;
-            }
+            localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         }
     }
 
     public enum Space {
-        World = 0,
         Self = 1
     }
 

@@ -11,7 +11,6 @@ namespace UnityEngine {
     }
 
     public enum RigidbodyConstraints {
-        None = 0,
         FreezeAll = 126
     }
 

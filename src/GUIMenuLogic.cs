@@ -10,10 +10,11 @@ public class GUIMenuLogic : MonoBehaviour
 
 	/// <summary>
 	/// Puts a copy of the car at index where place stands, in place of the current car, and makes
-	/// it the current car.
+	/// it the current car. A purchase made on the shown copy is kept on its car in the list.
 	/// </summary>
 	public void PutCar(int index, Transform place)
 	{
+		MySingleton<Manager>.Instance.infoCarPrefabs[MySingleton<Manager>.Instance.indexCurrentCar].isBought |= currentCar.GetComponent<InfoCar>().isBought;
 		GameObject car = (GameObject)Instantiate(MySingleton<Manager>.Instance.infoCarPrefabs[index].gameObject, place.position, place.rotation);
 		car.SetActive(true);
 		Destroy(currentCar);

@@ -213,6 +213,9 @@ public class JobTests {
         Assert.Equal(0m, scene.manager.billingManager.GetCurrencyBalance());
         Assert.Equal("0", scene.garage.lbCredits.text);
         Assert.True(scene.menu.currentCar.GetComponent<InfoCar>().isBought);
+        scene.Command("next");
+        scene.Command("prev");
+        Assert.True(scene.menu.currentCar.GetComponent<InfoCar>().isBought);
         Assert.Null(scene.Command("select"));
         Assert.Equal(2, scene.manager.indexCurrentCar);
         Assert.Equal(2, scene.manager.indexCurrentCommonCar);

@@ -49,9 +49,8 @@ namespace UnityEngine {
         /// <summary>Copies a game object with its children and its components' values; references
         /// inside the copy point into the copy.</summary>
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            GameObject source = original is Component ? ((Component) original).gameObject : (GameObject) original;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-            GameObject copy = source.Copy(null, map);
+            GameObject copy = ((GameObject) original).Copy(null, map);
             foreach (Component component in map.Values.OfType<Component>()) {
                 for (Type type = component.GetType(); type != typeof(Object); type = type.BaseType) {
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
@@ -65,7 +64,7 @@ namespace UnityEngine {
             copy.transform.position = position;
             copy.transform.rotation = rotation;
             copy.Activate();
-            return original is Component ? map[original] : copy;
+            return copy;
         }
 
         public static T FindObjectOfType<T>() where T : Object {

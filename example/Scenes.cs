@@ -238,9 +238,10 @@ public class ChaseScene : DriveScene {
         trackingPointMaster.target = car;
         for (int i = 0; i < 8; i++) {
             float angle = (-90f + 45f * i) * Mathf.Deg2Rad;
-            Child("TrackingPoint" + i, master, new Vector3(150f * MathF.Cos(angle), 0f, 150f * MathF.Sin(angle))).AddComponent<TrackingPoint>().GetComponent<SphereCollider>().radius = 5f;
+            SphereCollider sphere = Child("TrackingPoint" + i, master, new Vector3(150f * MathF.Cos(angle), 0f, 150f * MathF.Sin(angle))).AddComponent<TrackingPoint>().GetComponent<SphereCollider>();
+            sphere.radius = 5f;
+            sphere.isTrigger = true;
         }
-        master.GetComponentsInChildren<SphereCollider>().ToList().ForEach(s => s.isTrigger = true);
         ThiefPersuitBehaviour persuit = car.GetComponent<ThiefPersuitBehaviour>();
         persuit.trackingPointMaster = trackingPointMaster;
         persuit.avoidanceMask = 1 << WallLayer;

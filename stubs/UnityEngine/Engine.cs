@@ -52,7 +52,7 @@ namespace UnityEngine {
 
         private static void Send(string message) {
             foreach (Behaviour behaviour in Running()) {
-                if (behaviour.started && behaviour.enabled && behaviour.gameObject.activeInHierarchy) {
+                if (behaviour.started && behaviour.gameObject.activeInHierarchy) {
                     SendMessage(behaviour, message);
                 }
             }

@@ -266,7 +266,6 @@ namespace UnityEngine {
             if (_enabled) {
                 Engine.SendMessage(this, "OnDisable");
             }
-            Engine.coroutines.RemoveAll(c => c.owner == this);
         }
     }
 
@@ -281,6 +280,12 @@ namespace UnityEngine {
 
         public void StopAllCoroutines() {
             Engine.coroutines.RemoveAll(c => c.owner == this);
+        }
+
+        /// <summary>Deactivating or destroying the object stops its coroutines.</summary>
+        internal override void Sleep() {
+            base.Sleep();
+            StopAllCoroutines();
         }
     }
 

@@ -252,7 +252,7 @@ public class ChaseScene : DriveScene {
         ThiefCollisionBehaviour collision = car.GetComponent<ThiefCollisionBehaviour>();
         collision.groundRayDistance = 0.6f;
         collision.groundMask = 1 << GroundLayer;
-        car.GetComponent<ThiefDirectionArrowBehaviour>().arrow = Root("Arrow").transform;
+        car.GetComponent<ThiefDirectionArrowBehaviour>().arrow = Root("Arrow", Vector3.zero, 0f, false).transform;
         persuit.enabled = escaping.enabled = car.GetComponent<ThiefBar>().enabled = car.GetComponent<ThiefDirectionArrowBehaviour>().enabled = false;
         Activate();
     }

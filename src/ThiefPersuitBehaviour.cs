@@ -439,6 +439,8 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 		_isTurnAroundAngle = false;
 		_isCurve = false;
 		_avoidanceBrakingAndReversing = false;
+		_navMeshAgent.updatePosition = true;
+		_navMeshAgent.updateRotation = true;
 		_curveTimeout = 0.0f;
 		_curveSkiddingRestoringTimer = 0.0f;
 		_curveTimer = 0.0f;

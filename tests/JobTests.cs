@@ -158,6 +158,8 @@ public class JobTests {
         scene.Drive(1f);
         Assert.Equal(new Vector3(0f, 0f, 30f), scene.thief.transform.position);
         Assert.False(flight.enabled);
+        Transform arrow = scene.thief.GetComponent<ThiefDirectionArrowBehaviour>().arrow;
+        Assert.False(arrow.gameObject.activeSelf);
 
         RamThief(scene);
         Assert.True(flight.enabled);
@@ -165,7 +167,6 @@ public class JobTests {
         Assert.True(scene.policeStar.gameObject.activeSelf);
         Assert.True(scene.trackingPointMaster.gameObject.activeSelf);
         Assert.True(scene.thief.GetComponent<NavMeshAgent>().hasPath);
-        Transform arrow = scene.thief.GetComponent<ThiefDirectionArrowBehaviour>().arrow;
         Vector3 toThief = scene.thief.transform.position - scene.player.transform.position;
         Assert.True(arrow.gameObject.activeSelf);
         Assert.True(Vector3.Angle(arrow.forward, new Vector3(toThief.x, 0f, toThief.z)) < 1f);

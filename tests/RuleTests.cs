@@ -183,6 +183,22 @@ public class RuleTests {
         scene.Drive(1.5f);
         Assert.True(agent.updatePosition);
         Assert.True(agent.hasPath);
+
+        // Rammed from the side while it backs away: once the impact ends the agent drives it on.
+        thief.position = new Vector3(0f, 0f, 216f);
+        thief.forward = Vector3.forward;
+        scene.Drive(0.2f);
+        Assert.False(agent.updatePosition);
+        scene.player.transform.position = new Vector3(-5f, 0f, 215f);
+        scene.player.transform.forward = Vector3.right;
+        scene.player.rigidbody.velocity = Vector3.right * 20f;
+        scene.Drive(0.1f);
+        Assert.True(scene.thief.Impact());
+        scene.Drive(1.5f);
+        Vector3 afterImpact = thief.position;
+        scene.Drive(1f);
+        Assert.True(agent.updatePosition);
+        Assert.True((thief.position - afterImpact).magnitude > 1f);
     }
 
     [Fact]

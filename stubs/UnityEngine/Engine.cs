@@ -64,11 +64,6 @@ namespace UnityEngine {
                 destroyQueue.RemoveAt(0);
                 if (o is GameObject && !o.destroyed) {
                     ((GameObject) o).DestroyNow();
-                } else if (o is Component && !o.destroyed) {
-                    Component component = (Component) o;
-                    component.Sleep();
-                    component.gameObject.components.Remove(component);
-                    component.destroyed = true;
                 }
             }
         }

@@ -46,21 +46,9 @@ namespace UnityEngine {
             Engine.destroyQueue.Add(o);
         }
 
-        /// <summary>Copies a game object with its children and its components' values; references
-        /// inside the copy point into the copy.</summary>
+        /// <summary>Copies a game object with its components' values.</summary>
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-            GameObject copy = ((GameObject) original).Copy(null, map);
-            foreach (Component component in map.Values.OfType<Component>()) {
-                for (Type type = component.GetType(); type != typeof(Object); type = type.BaseType) {
-                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                        Object value = field.GetValue(component) as Object;
-                        if ((object) value != null && map.ContainsKey(value)) {
-                            field.SetValue(component, map[value]);
-                        }
-                    }
-                }
-            }
+            GameObject copy = ((GameObject) original).Copy();
             copy.transform.position = position;
             copy.transform.rotation = rotation;
             copy.Activate();
@@ -158,19 +146,13 @@ namespace UnityEngine {
             }
         }
 
-        internal GameObject Copy(Transform parent, Dictionary<Object, Object> map) {
+        internal GameObject Copy() {
             GameObject copy = new GameObject(name) { layer = layer, _activeSelf = _activeSelf };
-            map[this] = copy;
             copy.components.Clear();
             foreach (Component component in components) {
                 Component clone = component.Clone();
                 clone.gameObject = copy;
                 copy.components.Add(clone);
-                map[component] = clone;
-            }
-            copy.transform.SetParentOnly(parent);
-            foreach (Transform child in transform.children) {
-                child.gameObject.Copy(copy.transform, map);
             }
             return copy;
         }
@@ -194,7 +176,7 @@ namespace UnityEngine {
         internal bool started;
 
         public GameObject gameObject { get; internal set; }
-        public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
+        public override string name { get { return gameObject.name; } }
         public Transform transform { get { return gameObject.transform; } }
         public Rigidbody rigidbody { get { return gameObject.GetComponent<Rigidbody>(); } }
         public Collider collider { get { return gameObject.GetComponent<Collider>(); } }
@@ -289,10 +271,7 @@ namespace UnityEngine {
         }
     }
 
-    public class YieldInstruction {
-    }
-
-    public class WaitForSeconds : YieldInstruction {
+    public class WaitForSeconds {
         internal float seconds;
 
         public WaitForSeconds(float seconds) {
@@ -300,7 +279,7 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class Coroutine : YieldInstruction {
+    public sealed class Coroutine {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal float resumeTime;
@@ -356,25 +335,13 @@ namespace UnityEngine {
         public Transform root { get { return _parent == null ? this : _parent.root; } }
 
         public Vector3 position {
-            get { return _parent == null ? localPosition : _parent.position + _parent.rotation * Vector3.Scale(_parent.lossyScale, localPosition); }
-            set {
-                if (_parent == null) {
-                    localPosition = value;
-                } else {
-                    Vector3 scale = _parent.lossyScale;
-                    Vector3 local = Quaternion.Inverse(_parent.rotation) * (value - _parent.position);
-                    localPosition = new Vector3(local.x / scale.x, local.y / scale.y, local.z / scale.z);
-                }
-            }
+            get { return _parent == null ? localPosition : _parent.position + _parent.rotation * localPosition; }
+            set { localPosition = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * (value - _parent.position); }
         }
 
         public Quaternion rotation {
             get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
-        }
-
-        private Vector3 lossyScale {
-            get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); }
         }
 
         public Vector3 forward {

@@ -67,14 +67,13 @@ namespace UnityEngine {
     }
 
     public class SphereCollider : Collider {
-        public Vector3 center = Vector3.zero;
         public float radius = 0.5f;
 
         public override Bounds bounds {
             get {
                 Vector3 scale = transform.localScale;
                 float r = radius * Math.Max(scale.x, Math.Max(scale.y, scale.z));
-                return new Bounds(transform.position + transform.rotation * Vector3.Scale(center, scale), Vector3.one * r * 2f);
+                return new Bounds(transform.position, Vector3.one * r * 2f);
             }
         }
     }

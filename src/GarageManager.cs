@@ -201,8 +201,10 @@ public class GarageManager : MonoBehaviour
 
     public int GetPreviousCarIx(int sourceIndex, int skip, bool flag = true)
     {
-        // Moving back always leaves the source car ahead, so Next is enabled.
-        NGUITools.SetActive(this.btNextCar.gameObject, true);
+        // Moving back always leaves the source car ahead, so Next is enabled. The flag-false call
+        // from InitializeGarageCars leaves Next as GetNextCarIx set it.
+        if (flag)
+            NGUITools.SetActive(this.btNextCar.gameObject, true);
 
         int iPrev = -1;
         if (MySingleton<Manager>.Instance.gameMode == Manager.GameMode.ChaseMode)
@@ -304,6 +306,10 @@ public class GarageManager : MonoBehaviour
             if ((decimal)car_selected.GetComponent<InfoCar>().price <= MySingleton<Manager>.Instance.billingManager.GetCurrencyBalance())
             {
                 NGUITools.SetActive(btBuy.gameObject, true);
+            }
+            else
+            {
+                NGUITools.SetActive(btBuy.gameObject, false);
             }
         }
         else

@@ -69,9 +69,12 @@ public class PoliceLights : MonoBehaviour {
         if (_lastTime == 0) {
             _lastTime = Time.time;
         }
-        // Entries are not checked for null here the way they are in TurnOn and TurnOff.
+        // Unassigned entries are skipped, as in TurnOn and TurnOff.
         if (Time.time - _lastTime > lightsBlinkInterval) {
             for (int i = 0; i < lights.Length; i++) {
+                if (!lights[i]) {
+                    continue;
+                }
                 if (i % 2 == 0) {
                     lights[i].SetActive(!_odd);
                 } else {
@@ -91,6 +94,9 @@ public class PoliceLights : MonoBehaviour {
         }
         if (Time.time - _lastLittleTime > littleLightsblinkInterval) {
             for (int i = 0; i < littleLights.Length; i++) {
+                if (!littleLights[i]) {
+                    continue;
+                }
                 if (i % 2 == 0) {
                     littleLights[i].SetActive(!_oddLittle);
                 } else {

@@ -252,7 +252,7 @@ public class PoliceTeamAI : MonoBehaviour {
                 if (_blinkTimer == 0) {
                     _blinkTimer = Time.time;
                 }
-                // The blink gap shrinks as the escape timer runs; 1.001 keeps the divisor above
+                // The blink gap grows as the escape timer runs; 1.001 keeps the divisor above
                 // zero, so at the end the gap is about 0.05 / 0.001 = 50 s.
                 if (Time.time - _blinkTimer > scapingBlinkInterval / (1.001f - GetFactor(_startEscapingTimer, escapingTime))) {
                     texturePoliceStateMark.color = new Color(texturePoliceStateMark.color.r, texturePoliceStateMark.color.g, texturePoliceStateMark.color.b, 1 - texturePoliceStateMark.color.a);

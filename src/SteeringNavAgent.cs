@@ -68,11 +68,12 @@ public class SteeringNavAgent : MonoBehaviour {
 
 	void Update () {
 		// _start is set by StartFollowing; once a valid path exists the follow begins at corner 1,
-		// and Forwarding is forced unless the car is already forwarding, reversing or braking.
+		// and Forwarding is forced unless the car is already forwarding, reversing or braking
+		// (forward or out of a reverse).
 		if (_start) {
 			if (HasPath()) { 
 				BeginFollowOfPath();
-				if (state != SteeringState.Forwarding && state != SteeringState.Reversing && state != SteeringState.Braking) {
+				if (state != SteeringState.Forwarding && state != SteeringState.Reversing && state != SteeringState.Braking && state != SteeringState.ReversingBraking) {
 					state = SteeringState.Forwarding;
 				}
 			}
@@ -171,7 +172,7 @@ public class SteeringNavAgent : MonoBehaviour {
 		else if (Mathf.Abs(_signedAngle) > acuteAngle && _relative.sqrMagnitude < _maxDecelerationDistance * _maxDecelerationDistance) {
 			state = SteeringState.Braking;
 		} 
-		else if(!CheckAlignmentAngle (_signedAngle, optimizedAngleThreshold) && rigidbody.velocity.sqrMagnitude > minAcuteAngleTurnSpeed * minAcuteAngleTurnSpeed) {
+		else if(!CheckAlignmentAngle (_signedAngle, alignedAngleThreshold) && rigidbody.velocity.sqrMagnitude > minAcuteAngleTurnSpeed * minAcuteAngleTurnSpeed) {
 			state = SteeringState.Braking;
 		} 
 		else {
@@ -213,9 +214,9 @@ public class SteeringNavAgent : MonoBehaviour {
 				rigidbody.velocity = rigidbody.velocity.normalized * maxAcuteAngleTurnSpeed;
 			}		
 			if (_startAcuteAngleTurnTimer == 0) _startAcuteAngleTurnTimer = Time.time;
-			// Removes (max − min) / time of speed each frame for acuteAngleTurnTimeToDesireSpeed
-			// seconds. Example: (20 − 5) / 2 = 7.5 per frame.
-			if (Time.time - _startAcuteAngleTurnTimer < acuteAngleTurnTimeToDesireSpeed) rigidbody.velocity -= rigidbody.velocity.normalized * ((maxAcuteAngleTurnSpeed - minAcuteAngleTurnSpeed) / acuteAngleTurnTimeToDesireSpeed);
+			// Removes (max − min) / time of speed per second for acuteAngleTurnTimeToDesireSpeed
+			// seconds. Example: (20 − 5) / 2 = 7.5 per second.
+			if (Time.time - _startAcuteAngleTurnTimer < acuteAngleTurnTimeToDesireSpeed) rigidbody.velocity -= rigidbody.velocity.normalized * ((maxAcuteAngleTurnSpeed - minAcuteAngleTurnSpeed) / acuteAngleTurnTimeToDesireSpeed) * Time.deltaTime;
 			state = SteeringState.Forwarding;
 		}
 		else {
@@ -266,8 +267,8 @@ public class SteeringNavAgent : MonoBehaviour {
 
 	public void VerificateRespawn () {
 		// Respawn to the start pose after the car has stayed below the stopped threshold for more
-		// than _respawnTimeout (2 s).
-		if (CheckStopped()) {
+		// than _respawnTimeout (2 s) while it should be moving: not when idle or told to stop.
+		if (CheckStopped() && state != SteeringState.Idle && state != SteeringState.Stopping) {
 			if (_lastMovingTime == 0) {
 				_lastMovingTime = Time.time;
 			} 
@@ -324,7 +325,8 @@ public class SteeringNavAgent : MonoBehaviour {
 	}
 
 	private void UpdateSignedAngle () {
-		_signedAngle = SignedAngle(transform.forward, _relative, Vector3.up);
+		// Without a path there is no corner to turn to, so the car drives straight.
+		_signedAngle = HasPath() ? SignedAngle(transform.forward, _relative, Vector3.up) : 0f;
 	}
 
 	private void UpdateMaxDecelerationDistance() {

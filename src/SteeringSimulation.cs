@@ -41,6 +41,7 @@ public class SteeringSimulation : MonoBehaviour {
 	private Vector3 _halfSizes;
 	private Vector3 _center;
 	private float _auxThrottle;
+	private float _auxBrakeDeceleration;
 	private float _throttleTimer;
 	private float _throttle;
 	private float _brakeDecelerationTimer;
@@ -83,6 +84,7 @@ public class SteeringSimulation : MonoBehaviour {
 	}
 
 	public bool IsGrounded() {
+		_center = collider.bounds.center;
 		return Physics.Raycast(_center, -transform.up, groundRayDistance, groundMask);
 	}
 
@@ -138,7 +140,8 @@ public class SteeringSimulation : MonoBehaviour {
 
 	private void HandBrake() {
 		if (CheckVelocityThreshold()) {
-			rigidbody.AddForce(transform.forward * (isForwarding ? 1f : -1f) * -brakeMaxDeceleration, ForceMode.Acceleration);
+			// Capped at what stops the car in this step, so the brake doesn't push it back the other way.
+			rigidbody.AddForce(transform.forward * (isForwarding ? 1f : -1f) * -Mathf.Min(brakeMaxDeceleration, rigidbody.velocity.magnitude / Time.fixedDeltaTime), ForceMode.Acceleration);
 		} 
 		else {
 			rigidbody.velocity = Vector3.zero;
@@ -171,10 +174,9 @@ public class SteeringSimulation : MonoBehaviour {
 
 	private void IncreaseBreakDeceleration () {
 		if (_brakeDecelerationTimer == 0f) _brakeDecelerationTimer = Time.time;
-		// This shares _auxThrottle with the throttle ramp. At full ramp log10(2) · 500 ≈ 151 is
-		// the highest value reached.
-		if (Time.time - _brakeDecelerationTimer <= maxBreakDecelerationTime) _auxThrottle = (Time.time - _brakeDecelerationTimer) / maxBreakDecelerationTime;
-		brakeDeceleration = Mathf.Log10(_auxThrottle + 1f) * brakeMaxDeceleration;
+		// At full ramp log10(2) · 500 ≈ 151 is the highest value reached.
+		if (Time.time - _brakeDecelerationTimer <= maxBreakDecelerationTime) _auxBrakeDeceleration = (Time.time - _brakeDecelerationTimer) / maxBreakDecelerationTime;
+		brakeDeceleration = Mathf.Log10(_auxBrakeDeceleration + 1f) * brakeMaxDeceleration;
 		if (brakeDeceleration > brakeMaxDeceleration) brakeDeceleration = brakeMaxDeceleration;
 	}
 

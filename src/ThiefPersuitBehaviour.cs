@@ -367,7 +367,7 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 			forwardVector.y = 0.0f;
 			forwardVector.Normalize ();
 			// Yaw toward the curve, rotating at up to curveAngle radians per second.
-			transform.forward = Vector3.RotateTowards (forwardVector, Quaternion.Euler (0.0f, 1.0f, 0.0f) * forwardVector, curveAngle * Time.deltaTime, 100.0f * Time.deltaTime);
+			transform.forward = Vector3.RotateTowards (forwardVector, Quaternion.Euler (0.0f, 90.0f, 0.0f) * forwardVector, curveAngle * Time.deltaTime, 100.0f * Time.deltaTime);
             // _curveOffset builds up over the skid and is applied each frame until the skid state
             // is reset.
             _navMeshAgent.Move(_curveOffset);
@@ -441,6 +441,8 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 		_avoidanceBrakingAndReversing = false;
 		_navMeshAgent.updatePosition = true;
 		_navMeshAgent.updateRotation = true;
+		_navMeshAgent.acceleration = _maxAcceleration;
+		_navMeshAgent.angularSpeed = _maxAngularSpeed;
 		_curveTimeout = 0.0f;
 		_curveSkiddingRestoringTimer = 0.0f;
 		_curveTimer = 0.0f;

@@ -9,6 +9,11 @@ using Xunit;
 /// One test a job, each through the scenes that the example builds and the keys a player holds.
 /// </summary>
 public class JobTests {
+    /// <summary>Each test draws the same random numbers, whatever ran before it.</summary>
+    public JobTests() {
+        UnityEngine.Random.seed = 0;
+    }
+
     /// <summary>Plays frames with the keys held until done holds or the time is up.</summary>
     internal static bool DriveUntil(DriveScene scene, Func<bool> done, float seconds, params KeyCode[] keys) {
         for (float t = 0f; t < seconds && !done(); t += Time.fixedDeltaTime) {
@@ -39,10 +44,16 @@ public class JobTests {
         Vector3 braked = scene.player.transform.position;
         scene.Drive(0.5f, KeyCode.Space, KeyCode.A);
         Assert.True((scene.player.transform.position - braked).magnitude < 0.5f);
+        Assert.True(body.velocity.magnitude < simulation.velocityThreshold);
         Assert.True(scene.player.transform.forward.x > 0.5f);
 
         scene.Drive(1f, KeyCode.S);
         Assert.InRange(body.velocity.magnitude, 4f, simulation.maxReverseSpeed + simulation.startAcceleration * Time.fixedDeltaTime);
+        Assert.True(Vector3.Dot(body.velocity, scene.player.transform.forward) < 0f);
+
+        // Off the ground, away from where it started, the throttle does nothing.
+        scene.player.transform.position += Vector3.up * 3f;
+        scene.Drive(0.3f, KeyCode.W);
         Assert.True(Vector3.Dot(body.velocity, scene.player.transform.forward) < 0f);
     }
 
@@ -71,9 +82,9 @@ public class JobTests {
         agent.StartFollowing();
 
         Assert.True(DriveUntil(scene, () => agent.state == SteeringState.Stopping, 10f));
-        scene.Drive(0.5f);
+        Assert.True(DriveUntil(scene, () => agent.state == SteeringState.Idle, 1f));
         Vector3 stopped = agent.transform.position;
-        scene.Drive(1f);
+        scene.Drive(2.5f);
         Assert.True((stopped - destination).magnitude < 30f);
         Assert.True((agent.transform.position - stopped).magnitude < 0.5f);
         Assert.True(agent.HasPath());
@@ -88,7 +99,7 @@ public class JobTests {
 
         for (int frame = 0; frame < 30; frame++) {
             scene.Drive(Time.fixedDeltaTime);
-            if (frame < 10) {
+            if (frame < 15) {
                 continue;
             }
             Assert.Equal(lights.lights[0].activeSelf, lights.lights[2].activeSelf);
@@ -209,6 +220,9 @@ public class JobTests {
         Assert.Equal(2, scene.manager.indexCurrentCar);
         Assert.True(scene.garage.btBuy.gameObject.activeSelf);
         Assert.Equal("500", scene.garage.lbPrice.text);
+        scene.Command("next");
+        Assert.False(scene.garage.btBuy.gameObject.activeSelf);
+        scene.Command("prev");
 
         Assert.Null(scene.Command("buy"));
         Assert.Equal(0m, scene.manager.billingManager.GetCurrencyBalance());

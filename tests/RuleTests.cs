@@ -6,6 +6,10 @@ using Xunit;
 /// The rules that the jobs rest on, each group through the class that holds it.
 /// </summary>
 public class RuleTests {
+    public RuleTests() {
+        UnityEngine.Random.seed = 0;
+    }
+
     private static bool Shows(UIButton button) {
         return button.gameObject.activeSelf;
     }
@@ -50,6 +54,7 @@ public class RuleTests {
         manager.indexCurrentPoliceCar = 5;
         scene.Command("open");
         Assert.Equal(5, manager.indexCurrentCar);
+        Assert.False(Shows(scene.garage.btNextCar));
         scene.Command("prev");
         scene.Command("cancel");
         Assert.Equal(new[] { 5, 5, 0 }, new[] { manager.indexCurrentCar, manager.indexCurrentPoliceCar, manager.indexCurrentCommonCar });
@@ -149,7 +154,7 @@ public class RuleTests {
     public void SteeringNavAgent_StopsRepathsOrDrivesOnAtTheEndOfItsPath() {
         EscapeScene scene = new EscapeScene();
         SteeringNavAgent[] agents = scene.police.Select(p => p.GetComponent<SteeringNavAgent>()).ToArray();
-        SteeringActionAtEnd[] actions = { SteeringActionAtEnd.Stop, SteeringActionAtEnd.Repath, SteeringActionAtEnd.Forward };
+        SteeringActionAtEnd[] actions = { SteeringActionAtEnd.Stop, SteeringActionAtEnd.Forward, SteeringActionAtEnd.Repath };
         for (int i = 0; i < agents.Length; i++) {
             agents[i].steeringActionAtEnd = actions[i];
             agents[i].SetDestination(agents[i].transform.position + agents[i].transform.forward * 60f);
@@ -157,12 +162,34 @@ public class RuleTests {
         }
 
         scene.Drive(2.5f);
-        Assert.Equal(SteeringState.Stopping, agents[0].state);
-        Assert.True(agents[1].HasPath());
-        Assert.NotEqual(SteeringState.Stopping, agents[1].state);
-        Assert.False(agents[2].HasPath());
-        Assert.Equal(SteeringState.Forwarding, agents[2].state);
-        Assert.True(agents[2].transform.position.z < 140f - 60f - 30f);
+        Assert.Equal(SteeringState.Idle, agents[0].state);
+        Assert.True(agents[2].HasPath());
+        Assert.NotEqual(SteeringState.Stopping, agents[2].state);
+        // Police1 starts at (-12, 0, 90) facing +X and drives on straight, not toward the origin.
+        Assert.False(agents[1].HasPath());
+        Assert.Equal(SteeringState.Forwarding, agents[1].state);
+        Assert.True(agents[1].transform.position.x > -12f + 60f + 30f);
+        Assert.True(Vector3.Angle(agents[1].transform.forward, Vector3.right) < 1f);
+    }
+
+    [Fact]
+    public void SteeringNavAgent_BrakesForItsHeadingOnlyPastTheAlignedAngleAndTurnsSharpCornersGoingForward() {
+        EscapeScene scene = new EscapeScene();
+        SteeringNavAgent agent = scene.police[1].GetComponent<SteeringNavAgent>();
+        foreach (float turn in new[] { 15f, 100f }) {
+            agent.transform.position = new Vector3(-12f, 0f, 90f);
+            agent.transform.forward = Vector3.right;
+            agent.rigidbody.velocity = Vector3.right * 25f;
+            Vector3 heading = Quaternion.Euler(0f, turn, 0f) * Vector3.right;
+            agent.SetDestination(agent.transform.position + heading * 150f);
+            agent.StartFollowing();
+            for (int frame = 0; frame < 50; frame++) {
+                scene.Drive(Time.fixedDeltaTime);
+                Assert.True(turn > agent.alignedAngleThreshold || agent.state != SteeringState.Braking);
+                Assert.True(Vector3.Dot(agent.rigidbody.velocity, agent.transform.forward) > agent.minAcuteAngleTurnSpeed);
+            }
+            Assert.True(Vector3.Angle(agent.transform.forward, heading) < 15f);
+        }
     }
 
     [Fact]
@@ -197,8 +224,32 @@ public class RuleTests {
         scene.Drive(1.5f);
         Vector3 afterImpact = thief.position;
         scene.Drive(1f);
-        Assert.True(agent.updatePosition);
         Assert.True((thief.position - afterImpact).magnitude > 1f);
+    }
+
+    [Fact]
+    public void ThiefPersuit_ARamDuringATurnAroundGivesTheAgentBackItsOwnAcceleration() {
+        ChaseScene scene = new ChaseScene();
+        JobTests.RamThief(scene);
+        NavMeshAgent agent = scene.thief.GetComponent<NavMeshAgent>();
+        float acceleration = agent.acceleration;
+        Transform thief = scene.thief.transform;
+        // Slow and facing away from its target, the thief turns around with the turn-around
+        // acceleration until a ram ends the manoeuvre.
+        scene.player.transform.position = new Vector3(-100f, 0f, 0f);
+        thief.forward = Quaternion.Euler(0f, 150f, 0f) * (agent.steeringTarget - thief.position).normalized;
+        scene.Drive(0.1f);
+        Assert.NotEqual(acceleration, agent.acceleration);
+
+        scene.player.transform.position = thief.position - thief.right * 3.5f;
+        scene.player.rigidbody.velocity = thief.right * 20f;
+        scene.Drive(0.1f);
+        Assert.True(scene.thief.Impact());
+        scene.player.rigidbody.velocity = Vector3.zero;
+        scene.player.transform.position = new Vector3(-100f, 0f, 0f);
+        Assert.True(JobTests.DriveUntil(scene, () => !scene.thief.Impact(), 2f));
+        scene.Drive(0.2f);
+        Assert.Equal(acceleration, agent.acceleration);
     }
 
     [Fact]

@@ -177,6 +177,7 @@ namespace UnityEngine {
         public static float Atan2(float y, float x) { return MathF.Atan2(y, x); }
         public static float Log10(float f) { return MathF.Log10(f); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
+        public static float Min(float a, float b) { return a < b ? a : b; }
 
         public static float MoveTowards(float current, float target, float maxDelta) {
             if (Math.Abs(target - current) <= maxDelta) {
@@ -208,9 +209,12 @@ namespace UnityEngine {
         public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
     }
 
-    /// <summary>Seeded once, so a run of the same input repeats itself.</summary>
+    /// <summary>Seeded with 0, so a run of the same input repeats itself; setting seed starts the
+    /// numbers again.</summary>
     public static class Random {
-        private static readonly System.Random _random = new System.Random(0);
+        private static System.Random _random = new System.Random(0);
+
+        public static int seed { set { _random = new System.Random(value); } }
 
         public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
         public static float Range(float min, float max) { return min + (float) _random.NextDouble() * (max - min); }

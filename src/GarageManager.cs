@@ -81,8 +81,8 @@ public class GarageManager : MonoBehaviour
 			else
 			{
 				Debug.Log("GarageManager >> InitializeGarageCars >> FreeMode ");
-				InfoCar arch = guiMenuLogic.currentCar.GetComponent<InfoCar>();
-				this.wasPoliceAtInit = arch.police;
+				InfoCar infoCar = guiMenuLogic.currentCar.GetComponent<InfoCar>();
+				this.wasPoliceAtInit = infoCar.police;
             }
 
         // Keeps the display car from moving under physics while it is shown.
@@ -93,7 +93,7 @@ public class GarageManager : MonoBehaviour
 
         UpdateBuyGUI();
 
-        // Called with flag false only to set the Next/Prev buttons for the current car. The index
+        // Called with moving false only to set the Next/Prev buttons for the current car. The index
         // returned is not used.
         this.GetNextCarIx(MySingleton<Manager>.Instance.indexCurrentCar, 0, false);
         this.GetPreviousCarIx(MySingleton<Manager>.Instance.indexCurrentCar, 0, false);
@@ -101,11 +101,11 @@ public class GarageManager : MonoBehaviour
 
 	void ExitGarage()
 	{
-		InfoCar arch = guiMenuLogic.currentCar.GetComponent<InfoCar>();
+		InfoCar infoCar = guiMenuLogic.currentCar.GetComponent<InfoCar>();
         // Revert path: taken when cancelled, or when leaving on a car that is not bought.
-        if (cancel || !arch.isBought)
+        if (cancel || !infoCar.isBought)
         {
-			if(arch.police)
+			if(infoCar.police)
 			{
 				// On cancel, the side the garage opened on gets the entry index. Otherwise the
 				// police slot falls back to 1 and the common slot to 0.
@@ -119,13 +119,13 @@ public class GarageManager : MonoBehaviour
 			}
 
             Debug.Log("GarageManager >> ExitGarage >> Police:  " +  MySingleton<Manager>.Instance.indexCurrentPoliceCar + " - Thief: " + MySingleton<Manager>.Instance.indexCurrentCommonCar);
-            this.guiMenuLogic.PutCar(this._selectedCarIndexAtInit, arch.transform);						
+            this.guiMenuLogic.PutCar(this._selectedCarIndexAtInit, infoCar.transform);						
 		}
         else
         {
 			// A bought car is kept, and it is also stored as the current car for its own side.
 			SettingsManager.SetCurrentCarSelected(MySingleton<Manager>.Instance.indexCurrentCar);
-			if(arch.police)
+			if(infoCar.police)
 				SettingsManager.SetCurrentPoliceCarSelected(MySingleton<Manager>.Instance.indexCurrentCar);
 			else
 				SettingsManager.SetCurrentCommonCarSelected(MySingleton<Manager>.Instance.indexCurrentCar);					
@@ -133,10 +133,11 @@ public class GarageManager : MonoBehaviour
     }
 
     /// <summary>
-    /// skip counts matching cars to pass over. Returns -1 when there are none. With flag set, it
-    /// runs once more from the result so Next hides when nothing lies beyond.
+    /// skip counts matching cars to pass over. Returns -1 when there are none. With moving set (a
+    /// click that moves to the result), it runs once more from the result so Next hides when
+    /// nothing lies beyond.
     /// </summary>
-    public int GetNextCarIx(int sourceIndex, int skip, bool flag = true)
+    public int GetNextCarIx(int sourceIndex, int skip, bool moving = true)
     {
         // Moving forward always leaves at least the source car behind, so Prev is enabled.
         NGUITools.SetActive(this.btPrevCar.gameObject, true);
@@ -144,38 +145,38 @@ public class GarageManager : MonoBehaviour
         int iNext = -1;
         if (MySingleton<Manager>.Instance.gameMode == Manager.GameMode.ChaseMode)
         {
-            int loc_i = sourceIndex + 1;
-            int skiips = skip;
-            while( loc_i < MySingleton<Manager>.Instance.infoCarPrefabs.Length)
+            int i = sourceIndex + 1;
+            int skipsLeft = skip;
+            while( i < MySingleton<Manager>.Instance.infoCarPrefabs.Length)
             {
-                if (MySingleton<Manager>.Instance.infoCarPrefabs[loc_i].police == true)
+                if (MySingleton<Manager>.Instance.infoCarPrefabs[i].police == true)
                 {
-                    if (skiips == 0)
+                    if (skipsLeft == 0)
                     {
-                        iNext = loc_i;
+                        iNext = i;
                         break;
                     }
-                    skiips--;
+                    skipsLeft--;
                 }
-                loc_i++;
+                i++;
             }
         }
 		else if (MySingleton<Manager>.Instance.gameMode == Manager.GameMode.EscapeMode)
         {
-            int loc_i = sourceIndex + 1;
-            int skiips = skip;
-            while( loc_i < MySingleton<Manager>.Instance.infoCarPrefabs.Length)
+            int i = sourceIndex + 1;
+            int skipsLeft = skip;
+            while( i < MySingleton<Manager>.Instance.infoCarPrefabs.Length)
             {
-				if (MySingleton<Manager>.Instance.infoCarPrefabs[loc_i].police == false)
+				if (MySingleton<Manager>.Instance.infoCarPrefabs[i].police == false)
                 {
-                    if (skiips == 0)
+                    if (skipsLeft == 0)
                     {
-                        iNext = loc_i;
+                        iNext = i;
                         break;
                     }
-                    skiips--;
+                    skipsLeft--;
                 }
-                loc_i++;
+                i++;
             }
         }
         else
@@ -192,55 +193,55 @@ public class GarageManager : MonoBehaviour
         }
         else
         {
-            if (flag)
+            if (moving)
                 this.GetNextCarIx(iNext, skip, false);
         }
 
         return iNext;
     }
 
-    public int GetPreviousCarIx(int sourceIndex, int skip, bool flag = true)
+    public int GetPreviousCarIx(int sourceIndex, int skip, bool moving = true)
     {
-        // Moving back always leaves the source car ahead, so Next is enabled. The flag-false call
+        // Moving back always leaves the source car ahead, so Next is enabled. The moving-false call
         // from InitializeGarageCars leaves Next as GetNextCarIx set it.
-        if (flag)
+        if (moving)
             NGUITools.SetActive(this.btNextCar.gameObject, true);
 
         int iPrev = -1;
         if (MySingleton<Manager>.Instance.gameMode == Manager.GameMode.ChaseMode)
         {
-            int loc_i = sourceIndex - 1;
-            int skiips = skip;
-            while( loc_i >= 0)
+            int i = sourceIndex - 1;
+            int skipsLeft = skip;
+            while( i >= 0)
             {
-                if (MySingleton<Manager>.Instance.infoCarPrefabs[loc_i].police == true)
+                if (MySingleton<Manager>.Instance.infoCarPrefabs[i].police == true)
                 {
-                    if (skiips == 0)
+                    if (skipsLeft == 0)
                     {
-                        iPrev = loc_i;
+                        iPrev = i;
                         break;
                     }
-                    skiips--;
+                    skipsLeft--;
                 }
-                loc_i--;
+                i--;
             }
         }
         else if (MySingleton<Manager>.Instance.gameMode == Manager.GameMode.EscapeMode)
         {
-            int loc_i = sourceIndex - 1;
-            int skiips = skip;
-            while( loc_i >= 0)
+            int i = sourceIndex - 1;
+            int skipsLeft = skip;
+            while( i >= 0)
             {
-                if (MySingleton<Manager>.Instance.infoCarPrefabs[loc_i].police == false)
+                if (MySingleton<Manager>.Instance.infoCarPrefabs[i].police == false)
                 {
-                    if (skiips == 0)
+                    if (skipsLeft == 0)
                     {
-                        iPrev = loc_i;
+                        iPrev = i;
                         break;
                     }
-                    skiips--;
+                    skipsLeft--;
                 }
-                loc_i--;
+                i--;
             }
         }
         else
@@ -256,7 +257,7 @@ public class GarageManager : MonoBehaviour
         }
         else
         {
-            if (flag)
+            if (moving)
                 this.GetPreviousCarIx(iPrev, skip, false);
         }
 

@@ -90,7 +90,7 @@ public class PoliceAI : MonoBehaviour {
             return false;
         }
 
-        return _relativeToTarget.sqrMagnitude <= policeTeamAI.sqrtEscapingRadius;
+        return _relativeToTarget.sqrMagnitude <= policeTeamAI.sqrEscapingRadius;
     }
 
     public bool IsTargetInCatchingRadius() {
@@ -98,7 +98,7 @@ public class PoliceAI : MonoBehaviour {
             return false;
         }
 
-        return _relativeToTarget.sqrMagnitude <= policeTeamAI.sqrtCatchingRadius;
+        return _relativeToTarget.sqrMagnitude <= policeTeamAI.sqrCatchingRadius;
     }
 
     public bool IsPersecuiting() {
@@ -183,7 +183,7 @@ public class PoliceAI : MonoBehaviour {
             _predictedDestination = target.transform.position + (target.rigidbody.velocity * policeTeamAI.precictionTime);
             // A new path is only requested when the prediction has moved by more than the
             // threshold (0.15 squared, 0.0225), which avoids repathing every call.
-            if ((_lastPredictedDestination - _predictedDestination).sqrMagnitude > policeTeamAI.sqrtPredictedDesinationThreshold) {
+            if ((_lastPredictedDestination - _predictedDestination).sqrMagnitude > policeTeamAI.sqrPredictedDesinationThreshold) {
                 RePath(_predictedDestination);
             }
         }

@@ -41,16 +41,16 @@ public class PoliceTeamAI : MonoBehaviour {
     /// <summary>
     /// These hold squared values, set in Start, so distance checks can skip the square root.
     /// </summary>
-    [HideInInspector] public float sqrtEscapingRadius;
-    [HideInInspector] public float sqrtCatchingRadius;
-    [HideInInspector] public float sqrtPredictedDesinationThreshold;
+    [HideInInspector] public float sqrEscapingRadius;
+    [HideInInspector] public float sqrCatchingRadius;
+    [HideInInspector] public float sqrPredictedDesinationThreshold;
     [HideInInspector] public PersuitState state;
     [HideInInspector] public List<PoliceAI> policies;
 
     private GameObject _target;
     private float _startEscapingTimer;
     private float _startCatchingTimer;
-    private float _sqrtCatchingVelocityThreshold;
+    private float _sqrCatchingVelocityThreshold;
     private float _blinkTimer;
     private Color _alphaInactive;
 
@@ -63,10 +63,10 @@ public class PoliceTeamAI : MonoBehaviour {
         if (policies.Count == 0) {
             Debug.LogError("No hay policias en la escena");
         }
-        sqrtEscapingRadius = escapingRadius * escapingRadius;
-        sqrtCatchingRadius = catchingRadius * catchingRadius;
-        sqrtPredictedDesinationThreshold = predictedDesinationThreshold * predictedDesinationThreshold;
-        _sqrtCatchingVelocityThreshold = catchingVelocityThreshold * catchingVelocityThreshold;
+        sqrEscapingRadius = escapingRadius * escapingRadius;
+        sqrCatchingRadius = catchingRadius * catchingRadius;
+        sqrPredictedDesinationThreshold = predictedDesinationThreshold * predictedDesinationThreshold;
+        _sqrCatchingVelocityThreshold = catchingVelocityThreshold * catchingVelocityThreshold;
         _alphaInactive = new Color(1, 1, 1, 0.3f);
         NGUITools.SetActive(texturePoliceStateMark.gameObject, true);
     }
@@ -99,7 +99,7 @@ public class PoliceTeamAI : MonoBehaviour {
             if (policies.Any(p => p.IsTargetInCatchingRadius())) {
                 // The arrest timer only runs while the target is slower than the threshold (5,
                 // squared to 25); speeding up resets it.
-                if (_target.rigidbody.velocity.sqrMagnitude < _sqrtCatchingVelocityThreshold) {
+                if (_target.rigidbody.velocity.sqrMagnitude < _sqrCatchingVelocityThreshold) {
                     if (_startCatchingTimer == 0) {
                         _startCatchingTimer = Time.time;
                     }

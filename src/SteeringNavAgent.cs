@@ -413,8 +413,8 @@ public class SteeringNavAgent : MonoBehaviour {
 		}
 	}
 
-	private float DecelerationDistance (float acceleration, float sqrtVelocity, float sqrtMuzzleVelocity, float deltaTime) {
-		return (acceleration + (sqrtVelocity - sqrtMuzzleVelocity - acceleration)) * 0.5f * deltaTime;
+	private float DecelerationDistance (float acceleration, float sqrVelocity, float sqrMuzzleVelocity, float deltaTime) {
+		return (acceleration + (sqrVelocity - sqrMuzzleVelocity - acceleration)) * 0.5f * deltaTime;
 	}
 
 	public float SignedAngle(Vector3 v1, Vector3 v2, Vector3 n) {

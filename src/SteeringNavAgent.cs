@@ -404,7 +404,7 @@ public class SteeringNavAgent : MonoBehaviour {
 
 		// When no navmesh edge is found nearby, the car is snapped back onto the mesh within 10
 		// units.
-		if (!NavMesh.FindClosestEdge(transform.position, out navMeshHit, -1)) {
+		if (!NavMesh.FindClosestEdge(transform.position, out navMeshHit, NavMesh.AllAreas)) {
 			if (NavMesh.SamplePosition(transform.position, out navMeshHit, 10, 1)) {
 				transform.position = navMeshHit.position;
 				transform.rotation = Quaternion.Euler(0f, _respawnRotation.eulerAngles.y, 0f);
@@ -451,7 +451,7 @@ public class SteeringNavAgent : MonoBehaviour {
 
 	public void SetDestination (Vector3 destination) {
 		ClearPath();
-		NavMesh.CalculatePath(transform.position, destination, -1, _path);
+		NavMesh.CalculatePath(transform.position, destination, NavMesh.AllAreas, _path);
 		_destination = destination;
 		_currentCornerIndex = 0;
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules that the jobs rest on, each group through the class that holds it.
+/// The rules that the game rests on, each group through the class that holds it.
 /// </summary>
 public class RuleTests {
     public RuleTests() {
@@ -130,12 +130,12 @@ public class RuleTests {
         scene.Drive(0.6f);
         Assert.Equal(PersuitState.Escaping, team.state);
         scene.Drive(0.6f);
-        Assert.True(JobTests.Shown(scene.gui.lbEscaped));
+        Assert.True(SceneTests.Shown(scene.gui.lbEscaped));
         Assert.Equal(PersuitState.Normal, team.state);
 
         player.transform.position = new Vector3(10f, 0f, 50f);
         team.BeginTeamPersuit(scene.player);
-        Assert.False(JobTests.Shown(scene.gui.lbEscaped));
+        Assert.False(SceneTests.Shown(scene.gui.lbEscaped));
         scene.Drive(0.6f);
         Assert.Equal(PersuitState.Arresting, team.state);
         player.velocity = Vector3.forward * 10f;
@@ -146,7 +146,7 @@ public class RuleTests {
         Assert.Equal(PersuitState.Arresting, team.state);
         Assert.True(scene.player.GetComponent<SteeringController>().enabled);
         scene.Drive(0.6f);
-        Assert.True(JobTests.Shown(scene.gui.lbArrested));
+        Assert.True(SceneTests.Shown(scene.gui.lbArrested));
         Assert.False(scene.player.GetComponent<SteeringController>().enabled);
     }
 
@@ -196,7 +196,7 @@ public class RuleTests {
     public void ThiefPersuit_BacksAwayFromAWallAheadThenDrivesOn() {
         // The wall stands from z = 220 to 240 across x = -10 to 10.
         ChaseScene scene = new ChaseScene();
-        JobTests.RamThief(scene);
+        SceneTests.RamThief(scene);
         NavMeshAgent agent = scene.thief.GetComponent<NavMeshAgent>();
         Transform thief = scene.thief.transform;
         thief.position = new Vector3(0f, 0f, 216f);
@@ -230,7 +230,7 @@ public class RuleTests {
     [Fact]
     public void ThiefPersuit_ARamDuringATurnAroundGivesTheAgentBackItsOwnAcceleration() {
         ChaseScene scene = new ChaseScene();
-        JobTests.RamThief(scene);
+        SceneTests.RamThief(scene);
         NavMeshAgent agent = scene.thief.GetComponent<NavMeshAgent>();
         float acceleration = agent.acceleration;
         Transform thief = scene.thief.transform;
@@ -247,7 +247,7 @@ public class RuleTests {
         Assert.True(scene.thief.Impact());
         scene.player.rigidbody.velocity = Vector3.zero;
         scene.player.transform.position = new Vector3(-100f, 0f, 0f);
-        Assert.True(JobTests.DriveUntil(scene, () => !scene.thief.Impact(), 2f));
+        Assert.True(SceneTests.DriveUntil(scene, () => !scene.thief.Impact(), 2f));
         scene.Drive(0.2f);
         Assert.Equal(acceleration, agent.acceleration);
     }

@@ -6,11 +6,12 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job, each through the scenes that the example builds and the keys a player holds.
+/// One test for each thing the game does, played through the scenes that the example builds and
+/// the keys a player holds.
 /// </summary>
-public class JobTests {
+public class SceneTests {
     /// <summary>Each test draws the same random numbers, whatever ran before it.</summary>
-    public JobTests() {
+    public SceneTests() {
         UnityEngine.Random.seed = 0;
     }
 

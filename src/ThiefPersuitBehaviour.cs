@@ -165,8 +165,8 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 		_avoidanceRayLength = avoidanceRayMinLength;
 		Vector3 avoidanceRayOrigin = transform.position + new Vector3 (0.0f, avoidanceRayYOffset, 0.0f);
 		Ray avoidanceRayForward = new Ray (avoidanceRayOrigin, transform.forward);
-		Ray avoidanceRayForwardSmall = new Ray (avoidanceRayOrigin, Quaternion.Euler (0.0f, -45.0f, 0.0f) * transform.forward);
-		Ray avoidanceRayForwardBig = new Ray (avoidanceRayOrigin, Quaternion.Euler (0.0f, 45.0f, 0.0f) * transform.forward);
+		Ray avoidanceRayForwardLeft = new Ray (avoidanceRayOrigin, Quaternion.Euler (0.0f, -45.0f, 0.0f) * transform.forward);
+		Ray avoidanceRayForwardRight = new Ray (avoidanceRayOrigin, Quaternion.Euler (0.0f, 45.0f, 0.0f) * transform.forward);
 		Ray avoidanceRayBackward = new Ray (avoidanceRayOrigin, -transform.forward);
 		
 		
@@ -177,8 +177,8 @@ public class ThiefPersuitBehaviour : MonoBehaviour
 		
 		if (!_avoidanceBrakingAndReversing) {
 			if (Physics.SphereCast (avoidanceRayForward, 1.5f, out _avoidanceRaycasthit, _avoidanceRayLength, avoidanceMask) ||
-				Physics.Raycast (avoidanceRayForwardSmall, out _avoidanceRaycasthit, _avoidanceRayLength, avoidanceMask) ||
-				Physics.Raycast (avoidanceRayForwardBig, out _avoidanceRaycasthit, _avoidanceRayLength, avoidanceMask)) {
+				Physics.Raycast (avoidanceRayForwardLeft, out _avoidanceRaycasthit, _avoidanceRayLength, avoidanceMask) ||
+				Physics.Raycast (avoidanceRayForwardRight, out _avoidanceRaycasthit, _avoidanceRayLength, avoidanceMask)) {
 				ResetFlags ();
 				_avoidanceBrakingAndReversing = true;
 			}

@@ -45,7 +45,7 @@ public class PoliceTeamAI : MonoBehaviour {
     [HideInInspector] public float sqrCatchingRadius;
     [HideInInspector] public float sqrPredictedDesinationThreshold;
     [HideInInspector] public PersuitState state;
-    [HideInInspector] public List<PoliceAI> policies;
+    [HideInInspector] public List<PoliceAI> policeCars;
 
     private GameObject _target;
     private float _startEscapingTimer;
@@ -58,9 +58,9 @@ public class PoliceTeamAI : MonoBehaviour {
     /// Police cars are only collected once; cars created later are never added to the list.
     /// </summary>
     private void Start() {
-        policies = new List<PoliceAI>();
-        policies.AddRange(FindObjectsOfType<PoliceAI>());
-        if (policies.Count == 0) {
+        policeCars = new List<PoliceAI>();
+        policeCars.AddRange(FindObjectsOfType<PoliceAI>());
+        if (policeCars.Count == 0) {
             Debug.LogError("No hay policias en la escena");
         }
         sqrEscapingRadius = escapingRadius * escapingRadius;
@@ -76,11 +76,11 @@ public class PoliceTeamAI : MonoBehaviour {
     /// falls back to Normal.
     /// </summary>
     private void Update() {
-        if (policies.Any(p => p.IsPersecuiting())) {
+        if (policeCars.Any(p => p.IsPersecuiting())) {
             state = PersuitState.Persuiting;
             // Escaping begins only when no car at all has the target inside the escape radius; a
             // single car coming back into range resets the timer.
-            if (policies.All(p => !p.IsTargetInEscapingRadius())) {
+            if (policeCars.All(p => !p.IsTargetInEscapingRadius())) {
                 // A timer of 0 means it is not running, and it is stamped on the first frame it is
                 // needed.
                 if (_startEscapingTimer == 0) {
@@ -96,7 +96,7 @@ public class PoliceTeamAI : MonoBehaviour {
 
             // The arrest check runs after the escape check, so Arresting or Arrested overrides any
             // escape state on the same frame.
-            if (policies.Any(p => p.IsTargetInCatchingRadius())) {
+            if (policeCars.Any(p => p.IsTargetInCatchingRadius())) {
                 // The arrest timer only runs while the target is slower than the threshold (5,
                 // squared to 25); speeding up resets it.
                 if (_target.rigidbody.velocity.sqrMagnitude < _sqrCatchingVelocityThreshold) {
@@ -135,7 +135,7 @@ public class PoliceTeamAI : MonoBehaviour {
     public void BeginTeamPersuit(GameObject target) {
         _target = target;
         Manager.Instance.gameLogic.guiLogic.RestartEscapeModeGUI();
-        foreach (PoliceAI policeAI in policies) {
+        foreach (PoliceAI policeAI in policeCars) {
             if (policeAI.enabled) {
                 policeAI.BeginPersuit(target);
             }
@@ -148,7 +148,7 @@ public class PoliceTeamAI : MonoBehaviour {
     /// </summary>
     private IEnumerator UpdatePersuit() {
         yield return new WaitForSeconds(teamRepathDelay);
-        foreach (PoliceAI police in policies) {
+        foreach (PoliceAI police in policeCars) {
             if (police.IsPersecuiting()) {
                 yield return new WaitForSeconds(policeRepathDelay);
                 police.UpdateDestination();
@@ -161,14 +161,14 @@ public class PoliceTeamAI : MonoBehaviour {
     /// degrees of the car's forward direction.
     /// </summary>
     private void UpdatePoliceAIAproachRole() {
-        foreach (PoliceAI police in policies) {
+        foreach (PoliceAI police in policeCars) {
             if (!police.IsTargetInCatchingRadius()) {
                 police.aproachRole = PoliceAIAproachRole.Normal;
                 continue;
             }
                 
             if (Mathf.Abs(police.signedAngleToTarget) < 90f) {
-                if (!policies.Any(p => p.aproachRole == PoliceAIAproachRole.Right) && !policies.Any(p => p.aproachRole == PoliceAIAproachRole.Left)) {
+                if (!policeCars.Any(p => p.aproachRole == PoliceAIAproachRole.Right) && !policeCars.Any(p => p.aproachRole == PoliceAIAproachRole.Left)) {
                     if (police.signedAngleToTarget >= 0) {
                         Ray rayRight = new Ray(_target.transform.position, _target.transform.right);
                         // Each side raycast reaches three times the car's half width and ignores
@@ -187,14 +187,14 @@ public class PoliceTeamAI : MonoBehaviour {
                         police.aproachRole = PoliceAIAproachRole.Normal;
                     }
                 } else {
-                    if (!policies.Any(p => p.aproachRole == PoliceAIAproachRole.Right)) {
+                    if (!policeCars.Any(p => p.aproachRole == PoliceAIAproachRole.Right)) {
                         Ray rayRight = new Ray(_target.transform.position, _target.transform.right);
                         if (!Physics.Raycast(rayRight, police.halfSizes.x * 3, ~LayerMask.GetMask("PoliceTarget"))) {
                             police.aproachRole = PoliceAIAproachRole.Right;
                         } else {
                             police.aproachRole = PoliceAIAproachRole.Normal;
                         }
-                    } else if (!policies.Any(p => p.aproachRole == PoliceAIAproachRole.Left)) {
+                    } else if (!policeCars.Any(p => p.aproachRole == PoliceAIAproachRole.Left)) {
                         Ray rayLeft = new Ray(_target.transform.position, -_target.transform.right);
                         if (!Physics.Raycast(rayLeft, police.halfSizes.x * 3, ~LayerMask.GetMask("PoliceTarget"))) {
                             police.aproachRole = PoliceAIAproachRole.Left;
@@ -215,9 +215,9 @@ public class PoliceTeamAI : MonoBehaviour {
     /// </summary>
     private void SetPoliceAIAproachRole() {
         int aproachRoleInt = 0;
-        for (int i = 0; i < policies.Count; i++) {
-            if (policies[i].enabled) {
-                policies[i].aproachRole = (PoliceAIAproachRole) aproachRoleInt;
+        for (int i = 0; i < policeCars.Count; i++) {
+            if (policeCars[i].enabled) {
+                policeCars[i].aproachRole = (PoliceAIAproachRole) aproachRoleInt;
                 aproachRoleInt++;
                 if (aproachRoleInt == 5) {
                     aproachRoleInt = 0;
@@ -271,7 +271,7 @@ public class PoliceTeamAI : MonoBehaviour {
     private void Arrested() {
         _target.GetComponent<SteeringController>().enabled = false;
         _target.rigidbody.isKinematic = true;
-        foreach (PoliceAI policeAI in policies) {
+        foreach (PoliceAI policeAI in policeCars) {
             policeAI.ClearTarget();
             policeAI.EndPersuit();
             policeAI.StopCar();
@@ -289,7 +289,7 @@ public class PoliceTeamAI : MonoBehaviour {
         _startEscapingTimer = 0;
         state = PersuitState.Normal;
         StopAllCoroutines();
-        foreach (PoliceAI policeAI in policies) {
+        foreach (PoliceAI policeAI in policeCars) {
             policeAI.ClearTarget();
             policeAI.StopCar();
             policeAI.EndPersuit();
